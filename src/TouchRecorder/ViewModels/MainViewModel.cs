@@ -7,7 +7,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Reactive.Bindings.Schedulers;
 
 using System.Reactive;
 using System.Reactive.Linq;

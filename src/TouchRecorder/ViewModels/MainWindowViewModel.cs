@@ -14,7 +14,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Reactive.Bindings.Schedulers;
 
 namespace TouchRecorder.ViewModels
 {

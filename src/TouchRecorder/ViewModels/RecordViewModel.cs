@@ -141,7 +141,7 @@ namespace TouchRecorder.ViewModels
 
                 if (response.IsSucceed)
                 {
-                    var result = response.Result as RecordViewSearch.Result;
+                    var result = (RecordViewSearch.Result)response.Result;
 
                     foreach (var _ in result.TouchRecords)
                     {
@@ -203,14 +203,14 @@ namespace TouchRecorder.ViewModels
 
                     this.MetroNotification.Raise(new Notification
                     {
-                        Title = $"データのエクスポート時、エラーが発生しました（エラー番号：{string.Join(", ", response.Errors.ConvertAll(_ => ((int)_).ToString()).Distinct())} ）",
+                        Title = $"データのエクスポート時、エラーが発生しました（エラー番号：{string.Join(", ", ((System.Collections.Generic.List<Error>)response.Errors).ConvertAll(_ => ((int)_).ToString()).Distinct())} ）",
                         Content = $"{builder.ToString()}"
                     });
                 }
 
                 if (response.IsSucceed)
                 {
-                    var result = response.Result as RecordViewExport.Result;
+                    var result = (RecordViewExport.Result)response.Result;
 
                     System.Media.SystemSounds.Asterisk.Play();
                     

@@ -2,6 +2,8 @@ using System.Windows;
 
 using Prism.Regions;
 
+using TouchRecorder.ViewModels;
+
 using MahApps.Metro.Controls;
 
 namespace TouchRecorder.Views
@@ -23,6 +25,14 @@ namespace TouchRecorder.Views
                 // Navigates by type name, so the view must be registered under exactly "MainView".
                 regionManager.RequestNavigate("ContentRegion", nameof(MainView));
             };
+        }
+
+        /// <summary>
+        /// メニューの選択変更をビューモデルのコマンドへ渡します
+        /// </summary>
+        private void ListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            ((MainWindowViewModel)this.DataContext).ListBoxSelectionChanged.Execute();
         }
     }
 }

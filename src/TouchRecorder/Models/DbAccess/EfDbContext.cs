@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using Prism.Mvvm;
-using Prism.Ioc;
-using Prism.Events;
-using Prism.Commands;
-using Prism.Common;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;

@@ -1,4 +1,5 @@
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using TouchRecorder.Models.DbAccess;
 using TouchRecorder.Models.Entities;
 using TouchRecorder.Models.Interface;
@@ -19,7 +20,7 @@ namespace TouchRecorder.Models.Logics
             {
                 // In SQLite, LIMIT -1 means no limit, so every row past the offset is selected;
                 // the offset is passed as a parameter.
-                var deleteRecords = db.TouchRecords.FromSql("select * from t_TouchRecord order by TouchRecordId desc LIMIT -1 OFFSET {0}", _remainRecordCount);
+                var deleteRecords = db.TouchRecords.FromSqlRaw("select * from t_TouchRecord order by TouchRecordId desc LIMIT -1 OFFSET {0}", _remainRecordCount);
                 // Count runs the query once and RemoveRange runs it again, so the count is taken
                 // before the removal.
                 deleteCount = deleteRecords.Count();

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
+using Microsoft.EntityFrameworkCore;
 using TouchRecorder.Models.DbAccess;
 using TouchRecorder.Models.Entities;
 using TouchRecorder.Models.Interface;

@@ -75,12 +75,12 @@ namespace TouchRecorder.Models.Logics
 			// Inserting, deleting and sorting rows stay allowed, so users can be added or removed
 			// in the sheet itself.
 			var xlSheetProtection = xlSheet.Protect();
-			xlSheetProtection.InsertRows = true;
-			xlSheetProtection.DeleteRows = true;
-			xlSheetProtection.Sort = true;
-			xlSheetProtection.FormatRows = true;
-			xlSheetProtection.FormatColumns = true;
-			xlSheetProtection.FormatCells = true;
+			xlSheetProtection.AllowElement(XLSheetProtectionElements.InsertRows);
+			xlSheetProtection.AllowElement(XLSheetProtectionElements.DeleteRows);
+			xlSheetProtection.AllowElement(XLSheetProtectionElements.Sort);
+			xlSheetProtection.AllowElement(XLSheetProtectionElements.FormatRows);
+			xlSheetProtection.AllowElement(XLSheetProtectionElements.FormatColumns);
+			xlSheetProtection.AllowElement(XLSheetProtectionElements.FormatCells);
 
 			xlBook.Protect();
 			// Only IOException is turned into an error, for example when the target file is open
