@@ -8,6 +8,8 @@ using System.Windows.Threading;
 
 using Microsoft.Win32;
 
+using TouchRecorder.ViewModels;
+
 namespace TouchRecorder.Views
 {
     /// <summary>
@@ -21,6 +23,7 @@ namespace TouchRecorder.Views
             // タッチ記録の検索条件：日付
             SearchConditionsTextDueDateFrom.Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
             SearchConditionsTextDueDateTo.Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
+            InteractionDialog.Join(((RecordViewModel)this.DataContext).MetroNotification);
         }
 
         /// <summary>

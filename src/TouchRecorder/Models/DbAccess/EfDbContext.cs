@@ -53,6 +53,8 @@ namespace TouchRecorder.Models.DbAccess
             // TouchDate is indexed because records are sorted and searched by it.
             modelBuilder.Entity<TouchRecord>().HasIndex(t => t.TouchDate);
             modelBuilder.Entity<TouchRecord>().HasIndex(t => t.FelicaId);
+            // SQLiteはTimeSpanで並べ替えできないため、文字列として保存して時刻順に並べる
+            modelBuilder.Entity<TouchRecord>().Property(t => t.TouchTime).HasConversion<string>();
         }
 
         /// <summary>データベースへの変更の保存が呼ばれる度に自動的に呼び出されて、CreateDateTimeとUpdateDateTimeのプロパティの値を変更する処理</summary>
