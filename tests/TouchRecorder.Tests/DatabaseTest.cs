@@ -14,6 +14,12 @@ namespace TouchRecorder.Tests
     {
         protected const string CardIdm = "0123456789ABCDEF";
 
+        static DatabaseTest()
+        {
+            // Under Mono with no sound card, each system sound would leave a thread spinning.
+            Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "asound.conf"));
+        }
+
         protected DatabaseTest()
         {
             PutCardOnReader(null);
