@@ -26,6 +26,7 @@ namespace TouchRecorder
             var regionManager = new RegionManager();
             regionManager.RegisterForNavigation<MainView>();
             regionManager.RegisterForNavigation<RecordView>();
+            regionManager.RegisterForNavigation<UserView>();
             regionManager.RegisterForNavigation<CardView>();
 
             var window = new MainWindow { DataContext = new MainWindowViewModel(regionManager) };
