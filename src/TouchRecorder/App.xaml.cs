@@ -28,6 +28,7 @@ namespace TouchRecorder
             regionManager.RegisterForNavigation<RecordView>();
             regionManager.RegisterForNavigation<UserView>();
             regionManager.RegisterForNavigation<CardView>();
+            regionManager.RegisterForNavigation<SettingsView>();
 
             var window = new MainWindow { DataContext = new MainWindowViewModel(regionManager) };
             RegionManager.SetRegionManager(window, regionManager);
