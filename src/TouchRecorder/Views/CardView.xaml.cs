@@ -23,7 +23,8 @@ namespace TouchRecorder.Views
         /// </summary>
         private void DataGrid_CurrentCellChanged(object sender, EventArgs e)
         {
-            ((CardViewModel)this.DataContext).DataGridCurrentCellChanged.Execute();
+            // DataGrid は行を選択する前に CurrentCellChanged を発生させるため、クリックの処理が終わってからコマンドを実行します
+            this.Dispatcher.BeginInvoke(new Action(() => ((CardViewModel)this.DataContext).DataGridCurrentCellChanged.Execute()));
         }
     }
 }
