@@ -3,6 +3,7 @@ using System.Linq;
 using Prism.Interactivity.InteractionRequest;
 using TouchRecorder.Models.DbAccess;
 using TouchRecorder.Models.Entities;
+using TouchRecorder.Models.Logics;
 using TouchRecorder.ViewModels;
 using Xunit;
 
@@ -61,6 +62,8 @@ namespace TouchRecorder.Tests
             }
 
             LinkCardTo("U2");
+            // Add cleared the selection; a cell change with no row selected must not fail.
+            _viewModel.DataGridCurrentCellChanged.Execute();
 
             using (var db = new EfDbContext())
             {
@@ -71,6 +74,20 @@ namespace TouchRecorder.Tests
             }
             ReadCard(CardIdm);
             Assert.Contains("ユーザー氏名：佐藤", _viewModel.CardStatusMessage.Value);
+        }
+
+        [Fact]
+        public void Add_WhenLinkingFails_KeepsTheCardAndDoesNotReportCompletion()
+        {
+            ReadCard(CardIdm);
+            _viewModel.DataGridSelectedItem.Value = _viewModel.DataGridItemsSource.Single(x => x.UserId == "U1");
+            _viewModel.DataGridCurrentCellChanged.Execute();
+            _viewModel.TestResponse = new Response();
+
+            _viewModel.AddClick.Execute();
+
+            Assert.Equal(CardIdm, _viewModel.FelicaId.Value);
+            Assert.DoesNotContain("登録処理が完了しました。", _viewModel.Message.Value);
         }
 
         [Fact]

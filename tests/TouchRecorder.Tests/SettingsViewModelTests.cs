@@ -104,6 +104,7 @@ namespace TouchRecorder.Tests
             await StoreDataAndBackUp();
             var missingSheet = _backup.Replace(".xlsx", "-missing.xlsx");
             var tooManyUsers = _backup.Replace(".xlsx", "-users.xlsx");
+            var duplicateUser = _backup.Replace(".xlsx", "-duplicate.xlsx");
             using (var book = new XLWorkbook(_backup))
             {
                 book.Worksheet(nameof(Setting)).Delete();
@@ -119,6 +120,13 @@ namespace TouchRecorder.Tests
                 }
                 book.SaveAs(tooManyUsers);
             }
+            using (var book = new XLWorkbook(_backup))
+            {
+                // The User sheet is restored last, after the other three tables.
+                var sheet = book.Worksheet(nameof(User));
+                sheet.Row(2).CopyTo(sheet.Row(3));
+                book.SaveAs(duplicateUser);
+            }
             SaveCaptions("入", "出");
             var before = Snapshot();
             _notifications.Clear();
@@ -126,6 +134,7 @@ namespace TouchRecorder.Tests
             await Restore(Path.ChangeExtension(_backup, ".csv"));
             await Restore(missingSheet);
             await Restore(tooManyUsers);
+            await Record.ExceptionAsync(() => Restore(duplicateUser));
             _viewModel.TestConfirmation = new Confirmation { Confirmed = false };
             await Restore(_backup);
 
@@ -134,7 +143,7 @@ namespace TouchRecorder.Tests
             Assert.StartsWith("ファイル名の拡張子が正しくありません。", (string)_notifications[0].Content);
             Assert.StartsWith("ファイルのシート名が正しくない、もしくは", (string)_notifications[1].Content);
             Assert.StartsWith("登録可能ユーザー数 40 を超えたため、処理を中止しました。", (string)_notifications[2].Content);
-            foreach (var path in new[] { _backup, missingSheet, tooManyUsers }) File.Delete(path);
+            foreach (var path in new[] { _backup, missingSheet, tooManyUsers, duplicateUser }) File.Delete(path);
         }
     }
 }

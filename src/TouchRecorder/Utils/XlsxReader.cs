@@ -85,7 +85,7 @@ namespace TouchRecorder.Utils
                 //column 
                 for (var xlC = 1; xlC <= columnCount; xlC++)
                 {
-                    IXLCell xlCell = _xlSheet.Cell(xlR, xlC);
+                    IXLCell xlCell = table.Cell(xlR, xlC);
 
                     var val = string.Empty;
 
@@ -95,13 +95,13 @@ namespace TouchRecorder.Utils
                         //number value 
                         case XLDataType.Number:
 
-                            val = _xlSheet.Cell(xlR, xlC).GetFormattedString();
+                            val = table.Cell(xlR, xlC).GetFormattedString();
 
                             break;
 
                         case XLDataType.Boolean:
 
-                            val = _xlSheet.Cell(xlR, xlC).GetFormattedString();
+                            val = table.Cell(xlR, xlC).GetFormattedString();
 
                             break;
 
@@ -110,19 +110,19 @@ namespace TouchRecorder.Utils
 
                             // Dates become text in the current culture's format, so the result
                             // depends on the machine's culture settings.
-                            val = _xlSheet.Cell(xlR, xlC).GetDateTime().ToString();
+                            val = table.Cell(xlR, xlC).GetDateTime().ToString();
 
                             break;
 
                         case XLDataType.TimeSpan:
 
-                            val = _xlSheet.Cell(xlR, xlC).GetTimeSpan().ToString();
+                            val = table.Cell(xlR, xlC).GetTimeSpan().ToString();
 
                             break;
 
                         default:
 
-                            val = _xlSheet.Cell(xlR, xlC).GetString();
+                            val = table.Cell(xlR, xlC).GetString();
 
                             break;
                     }

@@ -413,7 +413,8 @@ namespace TouchRecorder.ViewModels
             User selectedUser = this.DataGridSelectedItem.Value;
 
             // UserIDを保持
-            this.UserId.Value = selectedUser.UserId;
+            // With no row selected (after Add or a new search), no user is held.
+            this.UserId.Value = selectedUser?.UserId;
         }
 
         /// <summary>
@@ -423,11 +424,15 @@ namespace TouchRecorder.ViewModels
         {
             CardViewAdd logic = new CardViewAdd();
             IRequest request = this.TestRequest ?? new Request { Parameter = new CardViewAdd.Parameter { FelicaId = this.FelicaId.Value, UserId = this.UserId.Value, Memo = this.Memo.Value } };
-            // With TestResponse set, the link logic is not run, but the screen is still reset as
-            // if it succeeded.
-            if (this.TestResponse == null)
+            // With TestResponse set, the link logic is not run and that response is used instead.
+            IResponse response = this.TestResponse ?? logic.DoProcess(request);
+            if (!response.IsSucceed)
             {
-                logic.DoProcess(request);
+                // On failure the card and the chosen user stay on screen, so Add can be pressed again.
+                SystemSounds.Hand.Play();
+                this.Message.Value = string.Empty;
+                this.AppendMessage("登録処理に失敗しました。もう一度登録ボタンを押してください。");
+                return;
             }
 
             // 画面に表示されているメモをクリア

@@ -132,8 +132,7 @@ namespace TouchRecorder.ViewModels
                 if (this.TestResponse == null) response = await Task.Run(() => logic.DoProcess(request));
                 else response = this.TestResponse;
 
-                // The busy indicator is cleared here rather than in a finally block, so an
-                // exception thrown before this line leaves it showing.
+                // The busy indicator is cleared here, and in the catch below when the search throws.
                 this.ProgressRingVisible.Value = false;
                 // The grid is cleared even when the search fails, so a failed search leaves it
                 // empty and export disabled.
@@ -151,6 +150,7 @@ namespace TouchRecorder.ViewModels
             }
             catch
             {
+                this.ProgressRingVisible.Value = false;
                 System.Media.SystemSounds.Hand.Play();
 
                 this.MetroNotification.Raise(new Notification
@@ -223,6 +223,7 @@ namespace TouchRecorder.ViewModels
             }
             catch
             {
+                this.ProgressRingVisible.Value = false;
                 System.Media.SystemSounds.Hand.Play();
 
                 this.MetroNotification.Raise(new Notification

@@ -80,11 +80,12 @@ namespace TouchRecorder.Models.Logics
 			if (response.Errors.Count > 0) return response;
 
 			using (var context = new EfDbContext())
+			using (var transaction = context.Database.BeginTransaction())
 			{
 				context.BackupRestoreMode = true;
 				// Table names are built with the same "t_"/"m_" + nameof pattern as the entities'
-				// [Table] attributes. Each table is saved on its own, so a failure on a later
-				// table leaves earlier ones already replaced.
+				// [Table] attributes. Each table is saved on its own inside one transaction, so a
+				// failure on a later table rolls the earlier ones back.
 				context.Database.ExecuteSqlCommand("delete from t_" + nameof(TouchRecord));
 				context.AddRange(workFields.TouchRecords);
 				context.SaveChanges();
@@ -97,6 +98,7 @@ namespace TouchRecorder.Models.Logics
 				context.Database.ExecuteSqlCommand("delete from m_" + nameof(User));
 				context.AddRange(workFields.Users);
 				context.SaveChanges();
+				transaction.Commit();
 			}
 
 			// Only the file name is returned, not the full path.

@@ -87,6 +87,7 @@ namespace TouchRecorder.Models.Logics
 			// elsewhere.
 			try { xlBook.SaveAs(filePath); }
 			catch (IOException) { response.Errors.Add(Error.USER_VIEW_EXPORT_FILE_OPEN_FAILED); return response; }
+			finally { xlBook.Dispose(); }
 
 			result.OutputFileName = Path.GetFileName(filePath);
 			response.Result = result;
