@@ -95,13 +95,13 @@ namespace TouchRecorder.Utils
                         //number value 
                         case XLDataType.Number:
 
-                            val = table.Cell(xlR, xlC).GetFormattedString();
+                            val = xlCell.GetFormattedString();
 
                             break;
 
                         case XLDataType.Boolean:
 
-                            val = table.Cell(xlR, xlC).GetFormattedString();
+                            val = xlCell.GetFormattedString();
 
                             break;
 
@@ -110,19 +110,19 @@ namespace TouchRecorder.Utils
 
                             // Dates become text in the current culture's format, so the result
                             // depends on the machine's culture settings.
-                            val = table.Cell(xlR, xlC).GetDateTime().ToString();
+                            val = xlCell.GetDateTime().ToString();
 
                             break;
 
                         case XLDataType.TimeSpan:
 
-                            val = table.Cell(xlR, xlC).GetTimeSpan().ToString();
+                            val = xlCell.GetTimeSpan().ToString();
 
                             break;
 
                         default:
 
-                            val = table.Cell(xlR, xlC).GetString();
+                            val = xlCell.GetString();
 
                             break;
                     }
