@@ -107,10 +107,10 @@ namespace TouchRecorder.ViewModels
 		{
 			InitializeBindings();
 
-			// Pruning runs once per construction, before any tap is recorded; 200000 is the record
-			// limit passed in and is also the number shown in the log line.
-			int decNumber = CommonTouchRecord.DeleteOldRecords(200000);
-			AppendMessageWithTimeStamp(string.Format("タッチ記録の最大保有件数 {0:#,0} より古い記録を削除しました。削除件数：{1:#,0}", 200000, decNumber));
+			// Pruning runs once per construction, before any tap is recorded; the record limit
+			// passed in is also the number shown in the log line.
+			int deleteCount = CommonTouchRecord.DeleteOldRecords(ViewConstants.TOUCH_RECORD_MAX_COUNT);
+			AppendMessageWithTimeStamp(string.Format("タッチ記録の最大保有件数 {0:#,0} より古い記録を削除しました。削除件数：{1:#,0}", ViewConstants.TOUCH_RECORD_MAX_COUNT, deleteCount));
 		}
 
 		#endregion
