@@ -73,8 +73,8 @@ namespace TouchRecorder.ViewModels
 			ScreenId = navigationContext.Parameters["ScreenId"] as string;
 
 			// A missing setting falls back to the same default label set in InitializeBindings.
-			ButtonNameEnter.Value = CommonSetting.FindValue("ButtonNameEnter") ?? "入場";
-			ButtonNameLeave.Value = CommonSetting.FindValue("ButtonNameLeave") ?? "退場";
+			ButtonNameEnter.Value = CommonSetting.FindValue("ButtonNameEnter") ?? ViewConstants.DEFAULT_BUTTON_NAME_ENTER;
+			ButtonNameLeave.Value = CommonSetting.FindValue("ButtonNameLeave") ?? ViewConstants.DEFAULT_BUTTON_NAME_LEAVE;
 		}
 
 		public bool IsNavigationTarget(NavigationContext navigationContext)
@@ -295,9 +295,9 @@ namespace TouchRecorder.ViewModels
 			// DistinctUntilChanged sends no notification when the same value is set again.
 			this.ProgressRingVisible = new ReactivePropertySlim<bool>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
 			this.ButtonNameEnter = new ReactivePropertySlim<string>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
-			this.ButtonNameEnter.Value = "入場";
+			this.ButtonNameEnter.Value = ViewConstants.DEFAULT_BUTTON_NAME_ENTER;
 			this.ButtonNameLeave = new ReactivePropertySlim<string>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
-			this.ButtonNameLeave.Value = "退場";
+			this.ButtonNameLeave.Value = ViewConstants.DEFAULT_BUTTON_NAME_LEAVE;
 			this.FelicaId = new ReactivePropertySlim<string>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
 			this.Message = new ReactivePropertySlim<string>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
 

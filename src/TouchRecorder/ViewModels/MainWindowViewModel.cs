@@ -88,7 +88,7 @@ namespace TouchRecorder.ViewModels
 			#region プロパティ初期化
 
 			this.WindowTitle = new ReactivePropertySlim<string>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
-			this.WindowTitle.Value = "タッチ・レコーダー（フリーソフト版） ver." + string.Join(".", System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion.Split('.').Take(3));
+			this.WindowTitle.Value = ViewConstants.WINDOW_TITLE + " ver." + string.Join(".", FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion.Split('.').Take(3));
 			this.ListBoxSelectedItem = new ReactivePropertySlim<ScreenItem>(mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(this._disposables_);
 			this.ListBoxItemsSource = new ReadOnlyCollection<ScreenItem>(CreateScreenItemList());
 

@@ -163,8 +163,8 @@ namespace TouchRecorder.ViewModels
             ScreenId = navigationContext.Parameters["ScreenId"] as string;
             // Labels are reloaded on each visit so changes saved elsewhere show up; a missing key
             // gives the default label.
-            ButtonNameEnter.Value     = Models.Logics.CommonSetting.FindValue("ButtonNameEnter") ?? "入場";
-            ButtonNameLeave.Value     = Models.Logics.CommonSetting.FindValue("ButtonNameLeave") ?? "退場";
+            ButtonNameEnter.Value     = Models.Logics.CommonSetting.FindValue("ButtonNameEnter") ?? ViewConstants.DEFAULT_BUTTON_NAME_ENTER;
+            ButtonNameLeave.Value     = Models.Logics.CommonSetting.FindValue("ButtonNameLeave") ?? ViewConstants.DEFAULT_BUTTON_NAME_LEAVE;
         }
 
         /// <summary>
@@ -397,8 +397,8 @@ namespace TouchRecorder.ViewModels
             RestoreFilePath.Value = string.Empty;
             // The restored data replaces the stored settings, so the button labels are read again;
             // missing keys fall back to the default labels.
-            ButtonNameEnter.Value = Models.Logics.CommonSetting.FindValue("ButtonNameEnter") ?? "入場";
-            ButtonNameLeave.Value = Models.Logics.CommonSetting.FindValue("ButtonNameLeave") ?? "退場";
+            ButtonNameEnter.Value = Models.Logics.CommonSetting.FindValue("ButtonNameEnter") ?? ViewConstants.DEFAULT_BUTTON_NAME_ENTER;
+            ButtonNameLeave.Value = Models.Logics.CommonSetting.FindValue("ButtonNameLeave") ?? ViewConstants.DEFAULT_BUTTON_NAME_LEAVE;
             MetroNotification.Raise(new Notification
             {
                 Title   = $"データ復元処理が完了しました",
@@ -457,10 +457,10 @@ namespace TouchRecorder.ViewModels
             ButtonNameEnter         = new ReactiveProperty<string>() .SetValidateAttribute(() => ButtonNameEnter) .AddTo(_disposables_);
             // A default is set so the Required check passes at start and the save command is
             // enabled before navigation fills in the stored values.
-            ButtonNameEnter.Value   = "入場";
+            ButtonNameEnter.Value   = ViewConstants.DEFAULT_BUTTON_NAME_ENTER;
             // 退場ボタン表示文字
             ButtonNameLeave         = new ReactiveProperty<string>() .SetValidateAttribute(() => ButtonNameLeave) .AddTo(_disposables_);
-            ButtonNameLeave.Value   = "退場";
+            ButtonNameLeave.Value   = ViewConstants.DEFAULT_BUTTON_NAME_LEAVE;
 
             #region コマンドの設定
             // バックアップボタン押下
