@@ -7,12 +7,11 @@ namespace TouchRecorder.Models.Logics
     public static class CommonFelica
     {
         /// <summary>
-        /// Returns the number of rows saved, 0 when no card has the id; the name insertCount holds
-        /// a delete count here.
+        /// Returns the number of rows saved, 0 when no card has the id.
         /// </summary>
         public static int Delete(string _felicaId)
         {
-            int insertCount = 0;
+            int deleteCount = 0;
 
             using (var db = new EfDbContext())
             {
@@ -20,10 +19,10 @@ namespace TouchRecorder.Models.Logics
                 if (felica != null)
                 {
                     db.Felicas.Remove(felica);
-                    insertCount = db.SaveChanges();
+                    deleteCount = db.SaveChanges();
                 }
             }
-            return insertCount;
+            return deleteCount;
         }
 
         /// <summary>
@@ -46,7 +45,7 @@ namespace TouchRecorder.Models.Logics
         /// </summary>
         public static int UpdateMemo(string _felicaId, string _memo)
         {
-            int insertCount = 0;
+            int updateCount = 0;
 
             using (var db = new EfDbContext())
             {
@@ -54,10 +53,10 @@ namespace TouchRecorder.Models.Logics
                 if (felica != null)
                 {
                     felica.Memo = _memo;
-                    insertCount = db.SaveChanges();
+                    updateCount = db.SaveChanges();
                 }
             }
-            return insertCount;
+            return updateCount;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace TouchRecorder.Models.Logics
         /// </summary>
         public static int Delete(string _userId)
         {
-            int insertCount = 0;
+            int deleteCount = 0;
 
             using (var db = new EfDbContext())
             {
@@ -33,10 +33,10 @@ namespace TouchRecorder.Models.Logics
                 if (user != null)
                 {
                     db.Users.Remove(user);
-                    insertCount = db.SaveChanges();
+                    deleteCount = db.SaveChanges();
                 }
             }
-            return insertCount;
+            return deleteCount;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace TouchRecorder.Models.Logics
         /// </summary>
         public static int Update(UpdateRequest _request)
         {
-            int insertCount = 0;
+            int updateCount = 0;
 
             using (var db = new EfDbContext())
             {
@@ -54,10 +54,10 @@ namespace TouchRecorder.Models.Logics
                     user.UserNumber = _request.UserNumber;
                     user.UserName = _request.UserName;
                     user.UserKana = _request.UserKana;
-                    insertCount = db.SaveChanges();
+                    updateCount = db.SaveChanges();
                 }
             }
-            return insertCount;
+            return updateCount;
         }
 
         /// <summary>
