@@ -37,10 +37,10 @@ namespace TouchRecorder.Models.Logics
 			// 拡張子が付いていなかったら付ける
 			if(!Path.HasExtension(filePath)) filePath += ".xlsx";
 
-			var dt = new List<User>();
+			var users = new List<User>();
 			using (var context = new EfDbContext())
 			{
-				dt = context.Users.OrderBy(o => o.UserNumber).ThenBy(o => o.UserId).ToList();
+				users = context.Users.OrderBy(o => o.UserNumber).ThenBy(o => o.UserId).ToList();
 			}
 
 			var xlBook = new XLWorkbook();
@@ -59,7 +59,7 @@ namespace TouchRecorder.Models.Logics
 			xlSheet.Cell(rowNum, 4).SetValue(User.DisplayName.UserKana).Style.Protection.SetLocked().Protection.SetHidden();
 			rowNum++;
 
-			foreach (var row in dt)
+			foreach (var row in users)
 			{
 				// Only the UserId column is locked, because the import matches existing users by
 				// it.
