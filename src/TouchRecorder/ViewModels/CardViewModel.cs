@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Media;
 using System.Reactive.Disposables;
@@ -144,7 +145,7 @@ namespace TouchRecorder.ViewModels
             ScreenId = navigationContext.Parameters["ScreenId"] as string;
 
             // ユーザー検索処理を行い、ユーザーリストを返却します。
-            System.Collections.Generic.List<User> result = CommonUser.SearchUserByKeyword(this.ListingUserKeyWord.Value);
+            List<User> result = CommonUser.SearchUserByKeyword(this.ListingUserKeyWord.Value);
 
             // データグリッドを更新
             this.DataGridItemsSource.Clear();
@@ -362,7 +363,7 @@ namespace TouchRecorder.ViewModels
             SystemSounds.Asterisk.Play();
             // Only a real Confirmation is shown through MetroConfirmation. A test confirmation of
             // another type is read as it is. Confirmed is checked after Raise returns.
-            if (confirmation is Confirmation == true)
+            if (confirmation is Confirmation)
             {
                 this.MetroConfirmation.Raise((Confirmation)confirmation);
             }
@@ -393,7 +394,7 @@ namespace TouchRecorder.ViewModels
         private void SearchListingUser_Click()
         {
             // ユーザー検索処理を行い、ユーザーリストを返却
-            System.Collections.Generic.List<User> result = CommonUser.SearchUserByKeyword(this.ListingUserKeyWord.Value);
+            List<User> result = CommonUser.SearchUserByKeyword(this.ListingUserKeyWord.Value);
 
             // データグリッドを更新
             this.DataGridItemsSource.Clear();
@@ -467,7 +468,7 @@ namespace TouchRecorder.ViewModels
             // none, so "a" then "b" gives "a", newline, "b".
             if (!string.IsNullOrEmpty(current))
             {
-                current += System.Environment.NewLine;
+                current += Environment.NewLine;
             }
 
             current += msg;
