@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace TouchRecorder.Models.Logics
 			}
 
 			// 読込先データを格納するオブジェクト。
-			var recs = new System.Collections.Generic.List<User>();
+			var recs = new List<User>();
 
 			DataSet ds;
 			try { ds = XlsxReader.GetXLSheets(filePath); }
