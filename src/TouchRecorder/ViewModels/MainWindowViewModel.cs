@@ -59,9 +59,9 @@ namespace TouchRecorder.ViewModels
 		{
 		}
 
-		public MainWindowViewModel(IRegionManager _rm)
+		public MainWindowViewModel(IRegionManager _regionManager)
 		{
-			this._regionManager_ = _rm;
+			this._regionManager_ = _regionManager;
 
 			InitializeBindings();
 		}
