@@ -164,7 +164,7 @@ namespace TouchRecorder.ViewModels
         /// <returns>画面IDが同じ場合、trueを返却</returns>
         public bool IsNavigationTarget(NavigationContext navigationContext)
         {
-            // 1つのナビゲーション要求で複数の画面が開かれなような判定を行っている。
+            // 1つのナビゲーション要求で複数の画面が開かれないような判定を行っている。
             return this.ScreenId == navigationContext.Parameters["ScreenId"] as string;
         }
 

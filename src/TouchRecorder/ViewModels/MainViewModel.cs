@@ -228,7 +228,7 @@ namespace TouchRecorder.ViewModels
 			// fails.
 			this.ProgressRingVisible.Value = false;
 
-			// カード情報の読取成功時に FelicaIdm をテキストボクティスに表示
+			// カード情報の読取成功時に FelicaIdm をテキストボックスに表示
 			if (res.IsSucceed)
 			{
 				System.Media.SystemSounds.Asterisk.Play();

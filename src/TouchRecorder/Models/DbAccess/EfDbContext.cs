@@ -128,7 +128,7 @@ namespace TouchRecorder.Models.DbAccess
 
         /// <summary>日時と、Guidの16進数32桁からIdを生成する処理</summary>
         /// <remarks>
-        /// FelicaとTourchRecordのIDプロパティに使用する
+        /// FelicaとTouchRecordのIDプロパティに使用する
         /// </remarks>
         public static string GenerateId()
         {
